@@ -11,6 +11,7 @@ using System.Data;
 using MinoTia.EVS.CTSEdit.DTO;
 using MinoTia.EVS.CTSEdit;
 using MinoTia.EVS.CTSEventing;
+using NotificationManager = MinoTia.EVS.CTSEdit.NotificationManager;
 
 
 namespace MinoTia.EVS.CTSService
