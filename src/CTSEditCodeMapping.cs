@@ -42,7 +42,7 @@ namespace MinoTia.EVS.CTSService
                     throw new FaultException<MinoTia.EVS.CTSEdit.UnexpectedError>(new MinoTia.EVS.CTSEdit.UnexpectedError("null parameter"));
 
                 bool valid = true;
-                valid = valid && map.MapName != null && map.TargetCodeSystemID != null && map.TargetCodeSystemID != null;
+                valid = valid && map.MapName != null && map.SourceCodeSytemID != null && map.TargetCodeSystemID != null;
 
                 if (!valid)
                     throw new FaultException<MinoTia.EVS.CTSEdit.NullMethodeParameterOrNoValueStored>(

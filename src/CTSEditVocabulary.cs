@@ -1552,6 +1552,9 @@ namespace MinoTia.EVS.CTSService
                
                 Relation dataSetRelation = new Relation();
                 ConceptAssociationsToCMultiAttrib dataSetConceptMultiAttr = new ConceptAssociationsToCMultiAttrib();
+                // For each qualifier row, the position of its relation row: the relation row is
+                // added right after its qualifiers, and its key is known only once it is written.
+                List<int> relationIndex = new List<int>();
 
                 for (int i = 0; i < concept_id.Count; i++)
                 {
@@ -1559,9 +1562,9 @@ namespace MinoTia.EVS.CTSService
                         continue;
                     for (int j = 0; j < relationshipsOld[i].Count; j++)
                     {
-                        // Only relationships whose old entry has neither a source nor a target id,
+                        // Only relationships whose old entry has both a source and a target id,
                         // and which has qualifiers, produce rows.
-                        if (relationshipsOld[i][j].SourceConcept_id == null && relationshipsOld[i][j].TargetConcept_id == null)
+                        if (relationshipsOld[i][j].SourceConcept_id != null && relationshipsOld[i][j].TargetConcept_id != null)
                         {
                             //if exist Qualifier in relation to update
                             if (relationshipsOld[i][j].RelationQualifiers != null && ((List<String>)relationshipsOld[i][j].RelationQualifiers).Count > 0)
@@ -1580,7 +1583,7 @@ namespace MinoTia.EVS.CTSService
                                     newBelongToAssociation.CODING_SCHEME_ID = concept_id[i].CodeSystem_id;
                                     newBelongToAssociation.DATA_TYPE = "text_plain";
 
-                                    ToString();
+                                    relationIndex.Add(dataSetRelation.RELATION.Rows.Count);
                                     dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE.AddCONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTERow(newBelongToAssociation);
                                 }
 
@@ -1618,6 +1621,36 @@ namespace MinoTia.EVS.CTSService
                 {
                     currentRow.ATTRIBUTE_NAME = currentRow.ATTRIBUTE_NAME;
                 }
+
+                #region Starting to update in DB
+                try
+                {
+                    // The relations are written first: the update hands each relation's
+                    // MULTIATTRIBUTES_KEY back, and its new qualifiers are stored under that key.
+                    CodingSystemsDAL.UpdateData((DataSet)dataSetRelation);
+                    for (int q = 0; q < relationIndex.Count; q++)
+                        dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE[q].MULTI_ATTRIBUTES_KEY = dataSetRelation.RELATION.Rows[relationIndex[q]]["MULTIATTRIBUTES_KEY"].ToString();
+                    CodingSystemsDAL.UpdateData((DataSet)dataSetConceptMultiAttr);
+                }
+                catch (SqlException sqlEx)
+                {
+                    if (sqlEx.State > 9)
+                        throw new FaultException<CustomException>(new CustomException((ExceptionType)sqlEx.State));
+
+                    throw new FaultException<UnexpectedError>(new UnexpectedError());
+                }
+                catch
+                {
+                    throw new FaultException<UnexpectedError>(new UnexpectedError());
+                }
+                #endregion
+
+                #region verify
+                foreach (ConceptId part in concept_id)
+                {
+                    CTSEdit.NotificationManager.Notification.NotifyCodeSystem(part.CodeSystem_id, DateTime.Now, OperationType.update);
+                }
+                #endregion
             }
             finally
             {
