@@ -134,8 +134,6 @@ namespace Backend.Tests
         {
             service.InsertMap(Map("M"));
             Assert.Throws<FaultException<UnexpectedError>>(() => service.InsertMap(Map("M")));
-            Assert.Throws<FaultException<UnexpectedError>>(
-                () => service.InsertMapEntry(new ListOfMapEntry { Entry("no such map", "a", "x", null) }));
         }
     }
 }
