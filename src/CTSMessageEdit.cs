@@ -1229,6 +1229,10 @@ namespace MinoTia.EVS.CTSService
                         { throw new FaultException<UnexpectedError>(new UnexpectedError()); }
                     }
                 }
+                catch (FaultException)
+                {
+                    throw;
+                }
                 catch (Exception)
                 {
                     throw new FaultException<UnexpectedError>(new UnexpectedError());

@@ -257,6 +257,8 @@ namespace MinoTia.EVS.CTSEdit
         void Insert(List<string> vocabularyDomain, List<string> description, List<string> restrictsDomain);
 
         [OperationContract]
+        [FaultContract(typeof(UnexpectedNumberOfAttributes))]
+        [FaultContract(typeof(CustomException))]
         [FaultContract(typeof(UnexpectedError))]
         void Udate(List<string> vocabularyDomain, List<string> description, List<string> restrictsDomain);
 

@@ -215,7 +215,7 @@ namespace Backend.Tests
             service.Insert(new List<string> { "D1", "D2" }, new List<string> { "first", "second" }, null);
             service.Udate(new List<string> { "D1", "D2" }, new List<string> { "one" }, new List<string> { "R", "S" });
             Assert.Equal(new[] { "D1|R|one", "D2|S|" }, Query("SELECT * FROM vocabulary_domain ORDER BY 1"));
-            Assert.Throws<FaultException<UnexpectedError>>(() => service.Udate(new List<string>(), new List<string> { "d" }, null));
+            Assert.Throws<FaultException<UnexpectedNumberOfAttributes>>(() => service.Udate(new List<string>(), new List<string> { "d" }, null));
         }
 
         [Fact]

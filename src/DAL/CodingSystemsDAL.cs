@@ -109,13 +109,13 @@ namespace MinoTia.EVS.DAL
             {
                 string name = "p" + column.Ordinal;
                 names.Add("@" + name);
-                command.Parameters.Add(new NpgsqlParameter(name, DbType(column.DataType)) { Value = row[column, version] });
+                command.Parameters.Add(new NpgsqlParameter(name, ParameterType(column.DataType)) { Value = row[column, version] });
             }
             command.CommandText = "SELECT * FROM " + function + "(" + string.Join(", ", names) + ")";
             return command;
         }
 
-        private static NpgsqlDbType DbType(Type type)
+        private static NpgsqlDbType ParameterType(Type type)
         {
             if (type == typeof(bool))
                 return NpgsqlDbType.Boolean;
