@@ -147,7 +147,9 @@ namespace Backend.Tests
         {
             InsertValueSets("V1");
             service.InsertValueSet_CodeReferece(Set("V1"), new List<ValueSetCodeReference> { Code("a", "part_of"), Code("z"), Code("w") }, null);
+            Notifications.Clear();
             service.DeleteValueSet_CodeReference(Set("V1", "V1 name"), new List<string> { "a", "w" });
+            Assert.Equal(new[] { "ValueSet V1 update" }, Notifications);
             Assert.Equal(new[] { "z" }, Query("SELECT referenced_code FROM referenced_code"));
             Assert.Equal(new[] { "z" }, Expansion("V1"));
         }

@@ -56,6 +56,12 @@ namespace Backend.Tests
             };
         }
 
+        private void InsertTree()
+        {
+            service.InsertConceptOrAttribute(Tree(), AllNew(3));
+            Notifications.Clear();
+        }
+
         private static List<bool> AllNew(int count)
         {
             return Enumerable.Repeat(true, count).ToList();
@@ -192,8 +198,7 @@ namespace Backend.Tests
         [Fact]
         public void UpdateConceptSetsEachStatus()
         {
-            service.InsertConceptOrAttribute(Tree(), AllNew(3));
-            Notifications.Clear();
+            InsertTree();
             service.UpdateConcept(Ids("root", "grandchild"), new List<string> { "retired", "active" });
             Assert.Equal(new[] { "child|active", "grandchild|active", "root|retired" }, Query("SELECT concept_code, concept_status FROM concept ORDER BY 1"));
             Assert.Equal(new[] { "CodeSystem CS update", "CodeSystem CS update" }, Notifications);
@@ -203,11 +208,12 @@ namespace Backend.Tests
         [Fact]
         public void UpdateConceptDesignationReplacesTheMatchingDesignation()
         {
-            service.InsertConceptOrAttribute(Tree(), AllNew(3));
+            InsertTree();
             service.UpdateConceptDesignation(Ids("root", "child"),
                 new List<List<ConceptDesignation>> { new List<ConceptDesignation> { Designation("Root", "en", true) }, null },
                 new List<List<ConceptDesignation>> { new List<ConceptDesignation> { Designation("Wurzel", "de", false) }, null });
             Assert.Equal(new[] { "root|color|red|en|text/plain|", "root|textualPresentation|Wurzel|de|text/plain|False" }, Properties());
+            Assert.Equal(Enumerable.Repeat("CodeSystem CS update", 2), Notifications);
         }
 
         [Fact]
@@ -225,29 +231,33 @@ namespace Backend.Tests
         [Fact]
         public void UpdateConceptPropertyReplacesTheMatchingProperty()
         {
-            service.InsertConceptOrAttribute(Tree(), AllNew(3));
+            InsertTree();
             ConceptProperty size = new ConceptProperty { Property_code = "size", PropertyValue = "big", Language_code = "de", MimeType_code = "text/html" };
             service.UpdateConceptProperty(Ids("root"), new List<List<ConceptProperty>> { new List<ConceptProperty> { Property("red") } },
                                           new List<List<ConceptProperty>> { new List<ConceptProperty> { size } });
             Assert.Equal(new[] { "root|size|big|de|text/html|", "root|textualPresentation|Root|en|text/plain|True" }, Properties());
+            Assert.Equal(Enumerable.Repeat("CodeSystem CS update", 1), Notifications);
         }
 
         [Fact]
         public void DeleteConceptRemovesConceptsWithTheirAttributesAndRelations()
         {
-            service.InsertConceptOrAttribute(Tree(), AllNew(3));
+            InsertTree();
             service.DeleteConcept(Ids("root", "grandchild"));
             Assert.Equal(new[] { "child" }, Query("SELECT concept_code FROM concept"));
             Assert.Empty(Properties());
             Assert.Empty(Relations());
             Assert.Empty(Query("SELECT * FROM concept_associations_to_c_multi_attribute"));
+            Assert.Equal(Enumerable.Repeat("CodeSystem CS update", 2), Notifications);
         }
 
         [Fact]
         public void DeleteConceptWithExpandAlsoRemovesNestedValueSetRows()
         {
             service.InsertConceptWithExpand(Tree(), AllNew(3));
+            Notifications.Clear();
             service.DeleteConceptWithExpand(Ids("child", "grandchild"));
+            Assert.Equal(Enumerable.Repeat("CodeSystem CS update", 2), Notifications);
             Assert.Equal(new[] { "root" }, Query("SELECT concept_code FROM concept"));
             Assert.Equal(new[] { "CS|root" }, Query("SELECT * FROM voc_nested_value_set"));
             Assert.Empty(Relations());
@@ -256,33 +266,35 @@ namespace Backend.Tests
         [Fact]
         public void DeleteConceptPropertyRemovesTheMatchingProperty()
         {
-            service.InsertConceptOrAttribute(Tree(), AllNew(3));
+            InsertTree();
             service.DeleteConceptProperty(Ids("root"), new List<List<ConceptProperty>> { new List<ConceptProperty> { Property("red") } });
             Assert.Equal(new[] { "root|textualPresentation|Root|en|text/plain|True" }, Properties());
+            Assert.Equal(Enumerable.Repeat("CodeSystem CS update", 1), Notifications);
         }
 
         [Fact]
         public void DeleteConceptDesignationRemovesTheMatchingDesignation()
         {
-            service.InsertConceptOrAttribute(Tree(), AllNew(3));
+            InsertTree();
             service.DeleteConceptDesignation(Ids("root"), new List<List<ConceptDesignation>> { new List<ConceptDesignation> { Designation("Root", "en", true) } });
             Assert.Equal(new[] { "root|color|red|en|text/plain|" }, Properties());
+            Assert.Equal(Enumerable.Repeat("CodeSystem CS update", 1), Notifications);
         }
 
         [Fact]
         public void DeleteConceptAssociationRemovesTheRelationWithItsQualifiers()
         {
-            service.InsertConceptOrAttribute(Tree(), AllNew(3));
+            InsertTree();
             service.DeleteConceptAssociation(Ids("child"), new List<List<ConceptRelationship>> { new List<ConceptRelationship> { IsA("grandchild", "child") } });
             Assert.Equal(new[] { "child|root|q1" }, Relations());
             Assert.Single(Query("SELECT * FROM concept_associations_to_c_multi_attribute"));
+            Assert.Equal(Enumerable.Repeat("CodeSystem CS update", 1), Notifications);
         }
 
         [Fact]
         public void UpdateConceptAssociationMovesEachRelationAndReplacesItsQualifiers()
         {
-            service.InsertConceptOrAttribute(Tree(), AllNew(3));
-            Notifications.Clear();
+            InsertTree();
             service.UpdateConceptAssociation(Ids("child", "grandchild"),
                 new List<List<ConceptRelationship>> { new List<ConceptRelationship> { IsA("child", "root", "q1") },
                                                       new List<ConceptRelationship> { IsA("grandchild", "child", "q2", "q3") } },
@@ -329,8 +341,10 @@ namespace Backend.Tests
         public void UpdateCodeSystemSetsNameCopyrightVersionDescriptionAndFullName()
         {
             service.InsertCodeSystemOrAttribute(new List<CodeSystemInfo> { CodeSystem("A"), CodeSystem("B") }, new List<bool> { true, true });
+            Notifications.Clear();
             service.UpdateCodeSystem(new List<CodeSystemIdAndVersions> { new CodeSystemIdAndVersions { CodeSystem_id = "B", CodeSystem_name = "n", Copyright = "c2", CodeSystem_versions = new List<string> { "v9" } } },
                                      new List<string> { "about" }, new List<string> { "full" });
+            Assert.Equal(new[] { "CodeSystem B update" }, Notifications);
             Assert.Equal(new[] { "A|A name|c|v1|A full|en|", "B|n|c2|v9|full|en|about" }, Query("SELECT * FROM code_system ORDER BY 1"));
         }
 
@@ -338,9 +352,11 @@ namespace Backend.Tests
         public void UpdateCodeSystemAttributeReplacesTheOldCode()
         {
             service.InsertCodeSystemOrAttribute(new List<CodeSystemInfo> { CodeSystem("A") }, new List<bool> { true });
+            Notifications.Clear();
             service.UpdateCodeSystemAttribute(new List<string> { "A" },
                 new List<List<CodeSystemAttribute>> { new List<CodeSystemAttribute> { CodeSystemAttribute.SupportedLanguage, CodeSystemAttribute.SupportedProperty } },
                 new List<List<string>> { new List<string> { "de", "color" } }, new List<List<string>> { new List<string> { "it", "size" } });
+            Assert.Equal(new[] { "CodeSystem A update" }, Notifications);
             Assert.Equal(new[] { "A|AssociationQualifiers|q", "A|SupportedAssociation|is_a", "A|SupportedLanguage|en", "A|SupportedLanguage|it",
                                  "A|SupportedMimetype|text/plain", "A|SupportedProperty|size" }, Attributes());
         }
@@ -360,9 +376,11 @@ namespace Backend.Tests
         public void DeleteCodeSystemAttributeRemovesAttributesAndNamesOneThatIsNotThere()
         {
             service.InsertCodeSystemOrAttribute(new List<CodeSystemInfo> { CodeSystem("A") }, new List<bool> { true });
+            Notifications.Clear();
             service.DeleteCodeSystemAttribute(new List<string> { "A" },
                 new List<List<CodeSystemAttribute>> { new List<CodeSystemAttribute> { CodeSystemAttribute.SupportedLanguage, CodeSystemAttribute.SupportedAssociation } },
                 new List<List<string>> { new List<string> { "de", "is_a" } });
+            Assert.Equal(new[] { "CodeSystem A update" }, Notifications);
             Assert.Equal(4, Attributes().Count);
 
             var fault = Assert.Throws<FaultException<CustomException>>(() => service.DeleteCodeSystemAttribute(new List<string> { "A" },
