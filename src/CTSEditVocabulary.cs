@@ -1320,7 +1320,9 @@ namespace MinoTia.EVS.CTSService
                 for (int i = 0; i < concept_id.Count; i++)
                 {
                     // Each property must match on code, value, format and language for the delete
-                    // to find the row.
+                    // to find the row. A concept without a property list is passed over.
+                    if (properties[i] == null)
+                        continue;
                     foreach (CTSVAPI.ConceptProperty currentProperty in properties[i])
                     {
                         if (properties[i] != null && properties[i].Count != 0)
@@ -1467,6 +1469,8 @@ namespace MinoTia.EVS.CTSService
                     throw new FaultException<NullMethodeParameterOrNoValueStored>(new NullMethodeParameterOrNoValueStored("concept_id"));
                 if (relationships == null || relationships.Count == 0)
                     throw new FaultException<NullMethodeParameterOrNoValueStored>(new NullMethodeParameterOrNoValueStored("relationships"));
+                if (concept_id.Count != relationships.Count)
+                    throw new FaultException<UnexpectedNumberOfAttributes>(new UnexpectedNumberOfAttributes());
                 
                 Relation dataSet = new Relation();
                 for (int i = 0; i < concept_id.Count; i++)

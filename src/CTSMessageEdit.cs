@@ -328,6 +328,8 @@ namespace MinoTia.EVS.CTSService
                 // request list.
                 foreach (var tmpVS in valueSetID)
                 {
+                    // Entries skipped above, and those named only by name, have no id to notify.
+                    if (tmpVS == null || tmpVS.ValueSet_id == null) { continue; }
                     NotificationManager.Notification.NotifyValueSet((string)tmpVS.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.delete);
                 }
                 
@@ -485,9 +487,9 @@ namespace MinoTia.EVS.CTSService
                     for (int i = 0; i < valueSet.Count; i++)
                     {
                         // The last three arguments are the old-value columns, which an insert
-                        // leaves null. ValueSet_id and ValueSet_name are read without a null check
-                        // here.
-                        dt.AddVOCABULARY_DOMAIN_VALUE_SETRow(vocabularyDomain[i], valueSet[i].ValueSet_id.V, valueSet[i].ValueSet_name.text, context != null && context.Count > i ? context[i] : null, null, null, null);
+                        // leaves null. ValueSet_id is read without a null check here, and a
+                        // missing name becomes null.
+                        dt.AddVOCABULARY_DOMAIN_VALUE_SETRow(vocabularyDomain[i], valueSet[i].ValueSet_id.V, GetValueSetName(valueSet[i]), context != null && context.Count > i ? context[i] : null, null, null, null);
                     }
                     try
                     {
@@ -774,7 +776,7 @@ namespace MinoTia.EVS.CTSService
                             var row = dt.AddREFERENCED_CODERow(valueSet.ValueSet_id == null ? null : valueSet.ValueSet_id.V,
                                                                valueSet.ValueSet_name == null ? null : valueSet.ValueSet_name.text,
                                                                code.Referenced_code.text,
-                                                               code.IncludeReferencedCode.value,
+                                                               code.IncludeReferencedCode == null ? true : code.IncludeReferencedCode.value,
                                                                code.Relationship_code == null ? null : code.Relationship_code.text,
                                                                code.LeafOnly == null ? false : code.LeafOnly.value,
                                                                false,//This is something has to be filled later in the communication part.
@@ -843,9 +845,9 @@ namespace MinoTia.EVS.CTSService
                             // sends the update event.
                             if (codes[i] == null) { continue; } //This should never happen due the ValueSet Service since every delete with null values are already checked
                             // Only the value set and code identify the row, and the remaining
-                            // columns are filler. ValueSet_name.text is read without a null check.
+                            // columns are filler.
                             DataRow row = dt.AddREFERENCED_CODERow(valueSet.ValueSet_id.V,
-                                                                      valueSet.ValueSet_name.text,
+                                                                      valueSet.ValueSet_name == null ? null : valueSet.ValueSet_name.text,
                                                                       codes[i],
                                                                       false,
                                                                       null,
@@ -1061,13 +1063,12 @@ namespace MinoTia.EVS.CTSService
                         #endregion
                         #endregion
                         #region Premisses Filled
-                        // IncludeHeadCode is read without a null check here, unlike on insert and
-                        // update.
+                        // A missing IncludeHeadCode counts as false, as on insert and update.
                         var row = dt.AddVALUE_SET_CONSTRUCTORRow(valueSet.ValueSet_id.V,
                             valueSet.ValueSet_name != null ? valueSet.ValueSet_name.text : null,
                             vs_id,
                             vs_name,
-                            vsr.IncludeHeadCode.value,
+                            vsr.IncludeHeadCode != null && vsr.IncludeHeadCode.value,
                             null,
                             null,
                             false //should be false if inserted
@@ -1181,7 +1182,7 @@ namespace MinoTia.EVS.CTSService
                 }
                 catch (Exception)
                 {
-                    //Too many Reasons
+                    throw new FaultException<UnexpectedError>(new UnexpectedError());
                 }
             }
         }

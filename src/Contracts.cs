@@ -135,6 +135,7 @@ namespace MinoTia.EVS.CTSEdit
 
         [OperationContract]
         [FaultContract(typeof(NullMethodeParameterOrNoValueStored))]
+        [FaultContract(typeof(UnexpectedNumberOfAttributes))]
         [FaultContract(typeof(CustomException))]
         [FaultContract(typeof(UnexpectedError))]
         void DeleteConceptAssociation(List<ConceptId> concept_id, List<List<ConceptRelationship>> relationships);
@@ -254,6 +255,7 @@ namespace MinoTia.EVS.CTSEdit
         [FaultContract(typeof(NullMethodeParameterOrNoValueStored))]
         [FaultContract(typeof(UnexpectedNumberOfAttributes))]
         [FaultContract(typeof(CustomException))]
+        [FaultContract(typeof(UnexpectedError))]
         void Insert(List<string> vocabularyDomain, List<string> description, List<string> restrictsDomain);
 
         [OperationContract]

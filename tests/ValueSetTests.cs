@@ -70,6 +70,8 @@ namespace Backend.Tests
             service.DeleteValueSet(new List<ValueSetDescriptor> { Set("V1"), Set("V3") });
             Assert.Equal(new[] { "V2" }, Query("SELECT value_set_id FROM value_set"));
             Assert.Equal(new[] { "ValueSet V1 delete", "ValueSet V3 delete" }, Notifications);
+            service.DeleteValueSet(new List<ValueSetDescriptor> { null, Set(null, "V2 name") });
+            Assert.Empty(Query("SELECT value_set_id FROM value_set"));
         }
 
         [Fact]
@@ -140,6 +142,8 @@ namespace Backend.Tests
             service.UpdateValueSet_CodeReference(Set("V1"), new List<ValueSetCodeReference> { Code("a", "is_a", false, true) }, new List<bool> { true });
             Assert.Equal(new[] { "c", "d", "z" }, Expansion("V1"));
             Assert.Equal(new[] { "ValueSet V1 update" }, Notifications);
+            service.UpdateValueSet_CodeReference(Set("V1"), new List<ValueSetCodeReference> { new ValueSetCodeReference { Referenced_code = new Text { text = "a" } } }, new List<bool> { false });
+            Assert.Equal(new[] { "a", "z" }, Expansion("V1"));
         }
 
         [Fact]
@@ -148,7 +152,7 @@ namespace Backend.Tests
             InsertValueSets("V1");
             service.InsertValueSet_CodeReferece(Set("V1"), new List<ValueSetCodeReference> { Code("a", "part_of"), Code("z"), Code("w") }, null);
             Notifications.Clear();
-            service.DeleteValueSet_CodeReference(Set("V1", "V1 name"), new List<string> { "a", "w" });
+            service.DeleteValueSet_CodeReference(Set("V1"), new List<string> { "a", "w" });
             Assert.Equal(new[] { "ValueSet V1 update" }, Notifications);
             Assert.Equal(new[] { "z" }, Query("SELECT referenced_code FROM referenced_code"));
             Assert.Equal(new[] { "z" }, Expansion("V1"));
@@ -173,7 +177,7 @@ namespace Backend.Tests
             service.UpdateValueSet_ValueSetReference(Set("V1"), new List<ValueSetConstructor> { new ValueSetConstructor { IncludedValueSet = Set("V2") } });
             Assert.Equal(new[] { "V1|V2|False", "V1|V3|False" }, Query("SELECT value_set_id, included_value_set_id, include_head_code FROM value_set_constructor ORDER BY 2"));
 
-            service.DeleteValueSet_ValueSetReference(Set("V1"), new List<ValueSetConstructor> { Includes("V3") });
+            service.DeleteValueSet_ValueSetReference(Set("V1"), new List<ValueSetConstructor> { new ValueSetConstructor { IncludedValueSet = Set("V3") } });
             Assert.Equal(new[] { "V1|V2" }, Query("SELECT value_set_id, included_value_set_id FROM value_set_constructor"));
             Assert.Equal(new[] { "ValueSet V1 update", "ValueSet V1 update", "ValueSet V1 update" }, Notifications);
 
@@ -186,7 +190,7 @@ namespace Backend.Tests
         {
             InsertValueSets("V1", "V2");
             service.Insert(new List<string> { "D" }, new List<string>(), null);
-            service.InsertVocabularyDomain_ValueSet(new List<ValueSetDescriptor> { Set("V1", "n"), Set("V2", "n") }, new List<string> { "D", "D" }, new List<string> { "c1" });
+            service.InsertVocabularyDomain_ValueSet(new List<ValueSetDescriptor> { Set("V1", "n"), Set("V2") }, new List<string> { "D", "D" }, new List<string> { "c1" });
             Assert.Equal(new[] { "D|V1|c1", "D|V2|" }, Query("SELECT * FROM vocabulary_domain_value_set ORDER BY 2"));
 
             service.UpdateVocabularyDomain_ValueSet(new List<ValueSetDescriptor> { Set("V2") }, new List<string> { "D" }, new List<string> { "c2" },

@@ -267,9 +267,9 @@ namespace Backend.Tests
         public void DeleteConceptPropertyRemovesTheMatchingProperty()
         {
             InsertTree();
-            service.DeleteConceptProperty(Ids("root"), new List<List<ConceptProperty>> { new List<ConceptProperty> { Property("red") } });
+            service.DeleteConceptProperty(Ids("child", "root"), new List<List<ConceptProperty>> { null, new List<ConceptProperty> { Property("red") } });
             Assert.Equal(new[] { "root|textualPresentation|Root|en|text/plain|True" }, Properties());
-            Assert.Equal(Enumerable.Repeat("CodeSystem CS update", 1), Notifications);
+            Assert.Equal(Enumerable.Repeat("CodeSystem CS update", 2), Notifications);
         }
 
         [Fact]
