@@ -1320,12 +1320,10 @@ namespace MinoTia.EVS.CTSService
                 for (int i = 0; i < concept_id.Count; i++)
                 {
                     // Each property must match on code, value, format and language for the delete
-                    // to find the row. A concept without a property list is passed over.
-                    if (properties[i] == null)
-                        continue;
-                    foreach (CTSVAPI.ConceptProperty currentProperty in properties[i])
+                    // to find the row.
+                    if (properties[i] != null && properties[i].Count != 0)
                     {
-                        if (properties[i] != null && properties[i].Count != 0)
+                        foreach (CTSVAPI.ConceptProperty currentProperty in properties[i])
                         {
                             ConceptProperty.CONCEPT_PROPERTYRow deleteConceptProperty = dataSet.CONCEPT_PROPERTY.NewCONCEPT_PROPERTYRow();
                             deleteConceptProperty.CODING_SYSTEM_ID = concept_id[i].CodeSystem_id;
