@@ -84,7 +84,7 @@ namespace MinoTia.EVS.CTSService
 
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSetAssociation);
+                    CodingSystemsDAL.UpdateData(dataSetAssociation);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -149,7 +149,7 @@ namespace MinoTia.EVS.CTSService
 
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSetAssociation);
+                    CodingSystemsDAL.UpdateData(dataSetAssociation);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -209,7 +209,7 @@ namespace MinoTia.EVS.CTSService
 
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSetAssociation);
+                    CodingSystemsDAL.UpdateData(dataSetAssociation);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -514,7 +514,7 @@ namespace MinoTia.EVS.CTSService
                 {
                     // The qualifier write is skipped when no relationship carried qualifiers.
                     if (dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE != null && dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE.Rows != null && dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE.Rows.Count > 0)
-                        CodingSystemsDAL.UpdateData((DataSet)dataSetConceptMultiAttr);
+                        CodingSystemsDAL.UpdateData(dataSetConceptMultiAttr);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -796,7 +796,7 @@ namespace MinoTia.EVS.CTSService
                 try
                 {
                     if (dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE != null && dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE.Rows != null && dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE.Rows.Count > 0)
-                        CodingSystemsDAL.UpdateData((DataSet)dataSetConceptMultiAttr);
+                        CodingSystemsDAL.UpdateData(dataSetConceptMultiAttr);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -931,7 +931,7 @@ namespace MinoTia.EVS.CTSService
 
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSet);
+                    CodingSystemsDAL.UpdateData(dataSet);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -1018,7 +1018,7 @@ namespace MinoTia.EVS.CTSService
 
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSet);
+                    CodingSystemsDAL.UpdateData(dataSet);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -1116,7 +1116,7 @@ namespace MinoTia.EVS.CTSService
                 //Starting update in DB
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSet);
+                    CodingSystemsDAL.UpdateData(dataSet);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -1171,7 +1171,7 @@ namespace MinoTia.EVS.CTSService
 
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSet);
+                    CodingSystemsDAL.UpdateData(dataSet);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -1233,7 +1233,7 @@ namespace MinoTia.EVS.CTSService
 
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSetConcept);
+                    CodingSystemsDAL.UpdateData(dataSetConcept);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -1276,7 +1276,7 @@ namespace MinoTia.EVS.CTSService
 
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSetValueSets);
+                    CodingSystemsDAL.UpdateData(dataSetValueSets);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -1342,7 +1342,7 @@ namespace MinoTia.EVS.CTSService
                 #region Starting to delete from DB
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSet);
+                    CodingSystemsDAL.UpdateData(dataSet);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -1418,7 +1418,7 @@ namespace MinoTia.EVS.CTSService
                 #region Starting to delete from DB
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSet);
+                    CodingSystemsDAL.UpdateData(dataSet);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -1495,7 +1495,7 @@ namespace MinoTia.EVS.CTSService
                 #region Starting to delete from DB
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSet);
+                    CodingSystemsDAL.UpdateData(dataSet);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -1569,19 +1569,19 @@ namespace MinoTia.EVS.CTSService
                         if (relationshipsOld[i][j].SourceConcept_id != null && relationshipsOld[i][j].TargetConcept_id != null)
                         {
                             //if exist Qualifier in relation to update
-                            if (relationshipsOld[i][j].RelationQualifiers != null && ((List<String>)relationshipsOld[i][j].RelationQualifiers).Count > 0)
+                            if (relationshipsOld[i][j].RelationQualifiers != null && relationshipsOld[i][j].RelationQualifiers.Count > 0)
                             {
                                 // Old and new qualifier lists must have the same length; they are
                                 // paired by position.
-                                if (((List<String>)relationshipsOld[i][j].RelationQualifiers).Count != ((List<String>)relationshipsNew[i][j].RelationQualifiers).Count)
+                                if (relationshipsOld[i][j].RelationQualifiers.Count != relationshipsNew[i][j].RelationQualifiers.Count)
                                     throw new FaultException<UnexpectedNumberOfAttributes>(new UnexpectedNumberOfAttributes());
                                 //pair RELATION and relationQualifiers pe ASOCIATION_NAME
-                                for (int q = 0; q < ((List<String>)relationshipsOld[i][j].RelationQualifiers).Count; q++)
+                                for (int q = 0; q < relationshipsOld[i][j].RelationQualifiers.Count; q++)
                                 {
                                     ConceptAssociationsToCMultiAttrib.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTERow newBelongToAssociation = dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE.NewCONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTERow();
                                     newBelongToAssociation.ASSOCIATION_QUALIFIER_VALUE = null;
                                     newBelongToAssociation.ATTRIBUTE_NAME = "qualifiers";
-                                    newBelongToAssociation.ATTRIBUTE_VALUE = ((List<String>)relationshipsNew[i][j].RelationQualifiers)[q];
+                                    newBelongToAssociation.ATTRIBUTE_VALUE = relationshipsNew[i][j].RelationQualifiers[q];
                                     newBelongToAssociation.CODING_SCHEME_ID = concept_id[i].CodeSystem_id;
                                     newBelongToAssociation.DATA_TYPE = "text_plain";
 
@@ -1629,10 +1629,10 @@ namespace MinoTia.EVS.CTSService
                 {
                     // The relations are written first: the update hands each relation's
                     // MULTIATTRIBUTES_KEY back, and its new qualifiers are stored under that key.
-                    CodingSystemsDAL.UpdateData((DataSet)dataSetRelation);
+                    CodingSystemsDAL.UpdateData(dataSetRelation);
                     for (int q = 0; q < relationIndex.Count; q++)
                         dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE[q].MULTI_ATTRIBUTES_KEY = dataSetRelation.RELATION.Rows[relationIndex[q]]["MULTIATTRIBUTES_KEY"].ToString();
-                    CodingSystemsDAL.UpdateData((DataSet)dataSetConceptMultiAttr);
+                    CodingSystemsDAL.UpdateData(dataSetConceptMultiAttr);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -1777,7 +1777,7 @@ namespace MinoTia.EVS.CTSService
 
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSet);
+                    CodingSystemsDAL.UpdateData(dataSet);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -1863,7 +1863,7 @@ namespace MinoTia.EVS.CTSService
 
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSet);
+                    CodingSystemsDAL.UpdateData(dataSet);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -1936,7 +1936,7 @@ namespace MinoTia.EVS.CTSService
 
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSet);
+                    CodingSystemsDAL.UpdateData(dataSet);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -2005,7 +2005,7 @@ namespace MinoTia.EVS.CTSService
 
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSet);
+                    CodingSystemsDAL.UpdateData(dataSet);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -2086,7 +2086,7 @@ namespace MinoTia.EVS.CTSService
 
                 try
                 {
-                    CodingSystemsDAL.UpdateData((DataSet)dataSet);
+                    CodingSystemsDAL.UpdateData(dataSet);
                 }
                 catch (SqlException sqlEx)
                 {
@@ -2141,9 +2141,9 @@ namespace MinoTia.EVS.CTSService
             try
             {
                 // Two null ids count as identical; one null and one not do not.
-                if ((object)c1 == (object)c2)
+                if (c1 == c2)
                     return true;
-                if ((object)c1 == null || (object)c2 == null)
+                if (c1 == null || c2 == null)
                     return false;
                 // Both parts are compared case-insensitively, so "ABC" and "abc" match.
                 if (String.Compare(c1.CodeSystem_id, c2.CodeSystem_id, true) != 0)

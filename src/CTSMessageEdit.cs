@@ -151,7 +151,7 @@ namespace MinoTia.EVS.CTSService
                 {
                     // Each value set in the request gets its own create event, all stamped with
                     // local time.
-                    NotificationManager.Notification.NotifyValueSet((string)tmpVS.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.create);
+                    NotificationManager.Notification.NotifyValueSet(tmpVS.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.create);
                 }
 
             }
@@ -247,7 +247,7 @@ namespace MinoTia.EVS.CTSService
                 // Update events are sent one per value set, and only after a successful write.
                 foreach (var tmpVS in valueSet)
                 {
-                    NotificationManager.Notification.NotifyValueSet((string)tmpVS.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
+                    NotificationManager.Notification.NotifyValueSet(tmpVS.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
                 }
             }
         }
@@ -330,7 +330,7 @@ namespace MinoTia.EVS.CTSService
                 {
                     // Entries skipped above, and those named only by name, have no id to notify.
                     if (tmpVS == null || tmpVS.ValueSet_id == null) { continue; }
-                    NotificationManager.Notification.NotifyValueSet((string)tmpVS.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.delete);
+                    NotificationManager.Notification.NotifyValueSet(tmpVS.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.delete);
                 }
                 
             }
@@ -734,7 +734,7 @@ namespace MinoTia.EVS.CTSService
                 { throw new FaultException<UnexpectedError>(new UnexpectedError()); }
                 // This sends a single update event for the value set, whatever the number of
                 // codes.
-                NotificationManager.Notification.NotifyValueSet((string)valueSet.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
+                NotificationManager.Notification.NotifyValueSet(valueSet.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
             }
 
         }
@@ -813,7 +813,7 @@ namespace MinoTia.EVS.CTSService
                 { throw; }
                 catch (Exception)
                 { throw new FaultException<UnexpectedError>(new UnexpectedError()); }
-                NotificationManager.Notification.NotifyValueSet((string)valueSet.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
+                NotificationManager.Notification.NotifyValueSet(valueSet.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
             }
         }
 
@@ -884,7 +884,7 @@ namespace MinoTia.EVS.CTSService
                 { throw; }
                 catch (Exception)
                 { throw new FaultException<UnexpectedError>(new UnexpectedError()); }
-                NotificationManager.Notification.NotifyValueSet((string)valueSet.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
+                NotificationManager.Notification.NotifyValueSet(valueSet.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
             }
         }
 
@@ -957,7 +957,7 @@ namespace MinoTia.EVS.CTSService
                 { throw new FaultException<UnexpectedError>(new UnexpectedError()); }
                 // This sends one update event for the including value set, not one for each
                 // inclusion.
-                NotificationManager.Notification.NotifyValueSet((string)valueSet.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
+                NotificationManager.Notification.NotifyValueSet(valueSet.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
             }
         }
 
@@ -1025,7 +1025,7 @@ namespace MinoTia.EVS.CTSService
                 { throw; }
                 catch (Exception)
                 { throw new FaultException<UnexpectedError>(new UnexpectedError()); }
-                NotificationManager.Notification.NotifyValueSet((string)valueSet.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
+                NotificationManager.Notification.NotifyValueSet(valueSet.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
             }
         }
 
@@ -1098,7 +1098,7 @@ namespace MinoTia.EVS.CTSService
                 { throw; }
                 catch (Exception)
                 { throw new FaultException<UnexpectedError>(new UnexpectedError()); }
-                NotificationManager.Notification.NotifyValueSet((string)valueSet.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
+                NotificationManager.Notification.NotifyValueSet(valueSet.ValueSet_id.V, DateTime.Now, MinoTia.EVS.CTSEventing.OperationType.update);
             }
 
         }
