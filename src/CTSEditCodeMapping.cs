@@ -55,7 +55,7 @@ namespace MinoTia.EVS.CTSService
             {
                 throw;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw new FaultException<MinoTia.EVS.CTSEdit.UnexpectedError>(new MinoTia.EVS.CTSEdit.UnexpectedError());
             }
@@ -109,7 +109,7 @@ namespace MinoTia.EVS.CTSService
             {
                 throw;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw new FaultException<MinoTia.EVS.CTSEdit.UnexpectedError>(new MinoTia.EVS.CTSEdit.UnexpectedError());
             }
@@ -156,7 +156,7 @@ namespace MinoTia.EVS.CTSService
             {
                 throw;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw new FaultException<MinoTia.EVS.CTSEdit.UnexpectedError>(new MinoTia.EVS.CTSEdit.UnexpectedError());
             }
@@ -261,7 +261,7 @@ namespace MinoTia.EVS.CTSService
             {
                 throw;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw new FaultException<MinoTia.EVS.CTSEdit.UnexpectedError>(new MinoTia.EVS.CTSEdit.UnexpectedError());
             }
@@ -481,7 +481,7 @@ namespace MinoTia.EVS.CTSService
             {
                 throw;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw new FaultException<MinoTia.EVS.CTSEdit.UnexpectedError>(new MinoTia.EVS.CTSEdit.UnexpectedError());
             }
@@ -513,7 +513,7 @@ namespace MinoTia.EVS.CTSService
             {
                 throw;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw new FaultException<MinoTia.EVS.CTSEdit.UnexpectedError>(new MinoTia.EVS.CTSEdit.UnexpectedError());
             }

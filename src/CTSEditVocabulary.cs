@@ -371,25 +371,24 @@ namespace MinoTia.EVS.CTSService
                     {
                         foreach (ConceptRelationship relationship in concept[i].SourceFor)
                         {
-                            ConceptRelationship temp = relationship;
                             // A relationship listed under SourceFor must either leave its source
                             // empty or name this same concept; otherwise the whole batch is
                             // rejected before any write. The stored source is always taken from
                             // the concept itself.
-                            if (temp.SourceConcept_id != null && !IdenticalConcept(temp.SourceConcept_id, concept[i].Concept_id))
+                            if (relationship.SourceConcept_id != null && !IdenticalConcept(relationship.SourceConcept_id, concept[i].Concept_id))
                                 throw new FaultException<UnexpectedCorrespondenceBetweenValue>(new UnexpectedCorrespondenceBetweenValue());
 
                             //create relation row
                             Relation.RELATIONRow newRelation = dataSetRelation.RELATION.NewRELATIONRow();
                             newRelation.CODING_SCHEME_ID = concept[i].Concept_id.CodeSystem_id;
-                            newRelation.ASSOCIATION = temp.Relationship_code;
+                            newRelation.ASSOCIATION = relationship.Relationship_code;
                             // New relation rows always get 0 for both version columns.
                             newRelation.FIRST_VERSION = 0;
                             newRelation.LAST_VERSION = 0;
                             newRelation.SOURCE_CONCEPT_CODE = concept[i].Concept_id.Concept_code;
                             newRelation.SOURCE_CS_ID = concept[i].Concept_id.CodeSystem_id;
-                            newRelation.TARGET_CONCEPT_CODE = temp.TargetConcept_id.Concept_code;
-                            newRelation.TARGET_CS_ID = temp.TargetConcept_id.CodeSystem_id;
+                            newRelation.TARGET_CONCEPT_CODE = relationship.TargetConcept_id.Concept_code;
+                            newRelation.TARGET_CS_ID = relationship.TargetConcept_id.CodeSystem_id;
                             dataSetRelation.RELATION.AddRELATIONRow(newRelation);
                         }
                     }
@@ -401,20 +400,19 @@ namespace MinoTia.EVS.CTSService
                         {
                             foreach (ConceptRelationship relationship in concept[i].TargetOf)
                             {
-                                ConceptRelationship temp = relationship;
                                 // The mirror check for TargetOf: the target must be empty or this
                                 // concept, and the stored target is always the concept itself.
-                                if (temp.TargetConcept_id != null && !IdenticalConcept(temp.TargetConcept_id, concept[i].Concept_id))
+                                if (relationship.TargetConcept_id != null && !IdenticalConcept(relationship.TargetConcept_id, concept[i].Concept_id))
                                     throw new FaultException<UnexpectedCorrespondenceBetweenValue>(new UnexpectedCorrespondenceBetweenValue());
 
                                 //create relation row
                                 Relation.RELATIONRow newRelation = dataSetRelation.RELATION.NewRELATIONRow();
                                 newRelation.CODING_SCHEME_ID = concept[i].Concept_id.CodeSystem_id;
-                                newRelation.ASSOCIATION = temp.Relationship_code;
+                                newRelation.ASSOCIATION = relationship.Relationship_code;
                                 newRelation.FIRST_VERSION = 0;
                                 newRelation.LAST_VERSION = 0;
-                                newRelation.SOURCE_CONCEPT_CODE = temp.SourceConcept_id.Concept_code;
-                                newRelation.SOURCE_CS_ID = temp.SourceConcept_id.CodeSystem_id;
+                                newRelation.SOURCE_CONCEPT_CODE = relationship.SourceConcept_id.Concept_code;
+                                newRelation.SOURCE_CS_ID = relationship.SourceConcept_id.CodeSystem_id;
                                 newRelation.TARGET_CONCEPT_CODE = concept[i].Concept_id.Concept_code;
                                 newRelation.TARGET_CS_ID = concept[i].Concept_id.CodeSystem_id;
                                 dataSetRelation.RELATION.AddRELATIONRow(newRelation);
@@ -458,18 +456,16 @@ namespace MinoTia.EVS.CTSService
                     //if there are some association in witch this concept is in col source
                     if (concept[i].SourceFor != null && concept[i].SourceFor.Count != 0)
                     {
-                        foreach (ConceptRelationship r in concept[i].SourceFor)
+                        foreach (ConceptRelationship relationship in concept[i].SourceFor)
                         {
-                            ConceptRelationship temp = r;
-                            if (temp.RelationQualifiers != null)
+                            if (relationship.RelationQualifiers != null)
                             {
-                                foreach (String q in temp.RelationQualifiers)
+                                foreach (String qualifier in relationship.RelationQualifiers)
                                 {
-                                    String tempQualifier = q;
                                     ConceptAssociationsToCMultiAttrib.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTERow newBelongToAssociation = dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE.NewCONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTERow();
                                     newBelongToAssociation.ASSOCIATION_QUALIFIER_VALUE = null;
                                     newBelongToAssociation.ATTRIBUTE_NAME = "qualifiers";
-                                    newBelongToAssociation.ATTRIBUTE_VALUE = tempQualifier;
+                                    newBelongToAssociation.ATTRIBUTE_VALUE = qualifier;
                                     newBelongToAssociation.CODING_SCHEME_ID = concept[i].Concept_id.CodeSystem_id;
                                     newBelongToAssociation.DATA_TYPE = "text_plain";
                                     // MULTIATTRIBUTES_KEY is read from the relation rows only
@@ -486,18 +482,16 @@ namespace MinoTia.EVS.CTSService
                     //if there are some association in witch this concept is in col target
                     if (concept[i].TargetOf != null && concept[i].TargetOf.Count != 0)
                     {
-                        foreach (ConceptRelationship r in concept[i].TargetOf)
+                        foreach (ConceptRelationship relationship in concept[i].TargetOf)
                         {
-                            ConceptRelationship temp = r;
-                            if (temp.RelationQualifiers != null)
+                            if (relationship.RelationQualifiers != null)
                             {
-                                foreach (String q in temp.RelationQualifiers)
+                                foreach (String qualifier in relationship.RelationQualifiers)
                                 {
-                                    String tempQualifier = q;
                                     ConceptAssociationsToCMultiAttrib.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTERow newBelongToAssociation = dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE.NewCONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTERow();
                                     newBelongToAssociation.ASSOCIATION_QUALIFIER_VALUE = null;
                                     newBelongToAssociation.ATTRIBUTE_NAME = "qualifiers";
-                                    newBelongToAssociation.ATTRIBUTE_VALUE = tempQualifier;
+                                    newBelongToAssociation.ATTRIBUTE_VALUE = qualifier;
                                     newBelongToAssociation.CODING_SCHEME_ID = concept[i].Concept_id.CodeSystem_id;
                                     newBelongToAssociation.DATA_TYPE = "text_plain";
                                     newBelongToAssociation.MULTI_ATTRIBUTES_KEY = dataSetRelation.RELATION.Rows[k]["MULTIATTRIBUTES_KEY"].ToString();
@@ -666,20 +660,19 @@ namespace MinoTia.EVS.CTSService
                     {
                         foreach (ConceptRelationship relationship in concept[i].SourceFor)
                         {
-                            ConceptRelationship temp = relationship;
-                            if (temp.SourceConcept_id != null && !IdenticalConcept(temp.SourceConcept_id, concept[i].Concept_id))
+                            if (relationship.SourceConcept_id != null && !IdenticalConcept(relationship.SourceConcept_id, concept[i].Concept_id))
                                 throw new FaultException<UnexpectedCorrespondenceBetweenValue>(new UnexpectedCorrespondenceBetweenValue());
 
                             //create relation row
                             Relation.RELATIONRow newRelation = dataSetRelation.RELATION.NewRELATIONRow();
                             newRelation.CODING_SCHEME_ID = concept[i].Concept_id.CodeSystem_id;
-                            newRelation.ASSOCIATION = temp.Relationship_code;
+                            newRelation.ASSOCIATION = relationship.Relationship_code;
                             newRelation.FIRST_VERSION = 0;
                             newRelation.LAST_VERSION = 0;
                             newRelation.SOURCE_CONCEPT_CODE = concept[i].Concept_id.Concept_code;
                             newRelation.SOURCE_CS_ID = concept[i].Concept_id.CodeSystem_id;
-                            newRelation.TARGET_CONCEPT_CODE = temp.TargetConcept_id.Concept_code;
-                            newRelation.TARGET_CS_ID = temp.TargetConcept_id.CodeSystem_id;
+                            newRelation.TARGET_CONCEPT_CODE = relationship.TargetConcept_id.Concept_code;
+                            newRelation.TARGET_CS_ID = relationship.TargetConcept_id.CodeSystem_id;
                             dataSetRelation.RELATION.AddRELATIONRow(newRelation);
                         }
                     }
@@ -691,18 +684,17 @@ namespace MinoTia.EVS.CTSService
                         {
                             foreach (ConceptRelationship relationship in concept[i].TargetOf)
                             {
-                                ConceptRelationship temp = relationship;
-                                if (temp.TargetConcept_id != null && !IdenticalConcept(temp.TargetConcept_id, concept[i].Concept_id))
+                                if (relationship.TargetConcept_id != null && !IdenticalConcept(relationship.TargetConcept_id, concept[i].Concept_id))
                                     throw new FaultException<UnexpectedCorrespondenceBetweenValue>(new UnexpectedCorrespondenceBetweenValue());
 
                                 //create relation row
                                 Relation.RELATIONRow newRelation = dataSetRelation.RELATION.NewRELATIONRow();
                                 newRelation.CODING_SCHEME_ID = concept[i].Concept_id.CodeSystem_id;
-                                newRelation.ASSOCIATION = temp.Relationship_code;
+                                newRelation.ASSOCIATION = relationship.Relationship_code;
                                 newRelation.FIRST_VERSION = 0;
                                 newRelation.LAST_VERSION = 0;
-                                newRelation.SOURCE_CONCEPT_CODE = temp.SourceConcept_id.Concept_code;
-                                newRelation.SOURCE_CS_ID = temp.SourceConcept_id.CodeSystem_id;
+                                newRelation.SOURCE_CONCEPT_CODE = relationship.SourceConcept_id.Concept_code;
+                                newRelation.SOURCE_CS_ID = relationship.SourceConcept_id.CodeSystem_id;
                                 newRelation.TARGET_CONCEPT_CODE = concept[i].Concept_id.Concept_code;
                                 newRelation.TARGET_CS_ID = concept[i].Concept_id.CodeSystem_id;
                                 dataSetRelation.RELATION.AddRELATIONRow(newRelation);
@@ -741,18 +733,16 @@ namespace MinoTia.EVS.CTSService
                     //if there are some association in witch this concept is in col source
                     if (concept[i].SourceFor != null && concept[i].SourceFor.Count != 0)
                     {
-                        foreach (ConceptRelationship r in concept[i].SourceFor)
+                        foreach (ConceptRelationship relationship in concept[i].SourceFor)
                         {
-                            ConceptRelationship temp = r;
-                            if (temp.RelationQualifiers != null)
+                            if (relationship.RelationQualifiers != null)
                             {
-                                foreach (String q in temp.RelationQualifiers)
+                                foreach (String qualifier in relationship.RelationQualifiers)
                                 {
-                                    String tempQualifier = q;
                                     ConceptAssociationsToCMultiAttrib.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTERow newBelongToAssociation = dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE.NewCONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTERow();
                                     newBelongToAssociation.ASSOCIATION_QUALIFIER_VALUE = null;
                                     newBelongToAssociation.ATTRIBUTE_NAME = "qualifiers";
-                                    newBelongToAssociation.ATTRIBUTE_VALUE = tempQualifier;
+                                    newBelongToAssociation.ATTRIBUTE_VALUE = qualifier;
                                     newBelongToAssociation.CODING_SCHEME_ID = concept[i].Concept_id.CodeSystem_id;
                                     newBelongToAssociation.DATA_TYPE = "text_plain";
                                     // The key is taken from the relation row that was already
@@ -769,18 +759,16 @@ namespace MinoTia.EVS.CTSService
                     //if there are some association in witch this concept is in col target
                     if (concept[i].TargetOf != null && concept[i].TargetOf.Count != 0)
                     {
-                        foreach (ConceptRelationship r in concept[i].TargetOf)
+                        foreach (ConceptRelationship relationship in concept[i].TargetOf)
                         {
-                            ConceptRelationship temp = r;
-                            if (temp.RelationQualifiers != null)
+                            if (relationship.RelationQualifiers != null)
                             {
-                                foreach (String q in temp.RelationQualifiers)
+                                foreach (String qualifier in relationship.RelationQualifiers)
                                 {
-                                    String tempQualifier = q;
                                     ConceptAssociationsToCMultiAttrib.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTERow newBelongToAssociation = dataSetConceptMultiAttr.CONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTE.NewCONCEPT_ASSOCIATIONS_TO_C_MULTI_ATTRIBUTERow();
                                     newBelongToAssociation.ASSOCIATION_QUALIFIER_VALUE = null;
                                     newBelongToAssociation.ATTRIBUTE_NAME = "qualifiers";
-                                    newBelongToAssociation.ATTRIBUTE_VALUE = tempQualifier;
+                                    newBelongToAssociation.ATTRIBUTE_VALUE = qualifier;
                                     newBelongToAssociation.CODING_SCHEME_ID = concept[i].Concept_id.CodeSystem_id;
                                     newBelongToAssociation.DATA_TYPE = "text_plain";
                                     newBelongToAssociation.MULTI_ATTRIBUTES_KEY = dataSetRelation.RELATION.Rows[k]["MULTIATTRIBUTES_KEY"].ToString();
@@ -1220,9 +1208,8 @@ namespace MinoTia.EVS.CTSService
                 #region Delete standard properties and concepts
                 // This uses ConceptNew rather than Concept, which DeleteConcept uses.
                 ConceptNew dataSetConcept = new ConceptNew();
-                foreach (ConceptId currentConceptId in concept_id)
+                foreach (ConceptId conceptId in concept_id)
                 {
-                    ConceptId conceptId = currentConceptId;
                     ConceptNew.CONCEPTRow deleteConcept = dataSetConcept.CONCEPT.NewCONCEPTRow();
                     deleteConcept.CODING_SYSTEM_ID = conceptId.CodeSystem_id;
                     deleteConcept.CONCEPT_CODE = conceptId.Concept_code;
@@ -1261,9 +1248,8 @@ namespace MinoTia.EVS.CTSService
 
                 #region Delete Voc_Nested_Value_Set
                 VocNestedValueSet dataSetValueSets = new VocNestedValueSet();
-                foreach (ConceptId currentConceptId in concept_id)
+                foreach (ConceptId conceptId in concept_id)
                 {
-                    ConceptId conceptId = currentConceptId;
                     // Nested value-set rows are keyed by the concept's code system id as
                     // VALUE_SET_ID, matching how InsertConceptWithExpandMethod creates them.
                     VocNestedValueSet.VOC_NESTED_VALUE_SETRow deleteValueSets = dataSetValueSets.VOC_NESTED_VALUE_SET.NewVOC_NESTED_VALUE_SETRow();
@@ -2196,16 +2182,15 @@ namespace MinoTia.EVS.CTSService
                         paramRow.CodeSystemId = c.Concept_id.CodeSystem_id;
                         if (c.SourceFor != null && c.SourceFor.Count > 0)
                         {
-                            foreach (ConceptRelationship r in c.SourceFor)
+                            foreach (ConceptRelationship relationship in c.SourceFor)
                             {
-                                ConceptRelationship temp = r;
                                 // Relationships without a code are skipped only on the source
                                 // side; the TargetOf loop below queries them as well.
-                                if (String.IsNullOrEmpty(temp.Relationship_code))
+                                if (String.IsNullOrEmpty(relationship.Relationship_code))
                                     continue;
 
-                                paramRow.RelationName = temp.Relationship_code;
-                                paramRow.ConceptCode = temp.TargetConcept_id.Concept_code;
+                                paramRow.RelationName = relationship.Relationship_code;
+                                paramRow.ConceptCode = relationship.TargetConcept_id.Concept_code;
 
                                 dsParameters.Parameters.AddParametersRow(paramRow);
 
@@ -2215,9 +2200,8 @@ namespace MinoTia.EVS.CTSService
                                     ValueSets dsValueSets = CodingSystemsDAL.GetData<ValueSets, ValueSetsParam>(dsParameters);
                                     if (dsValueSets.ValueSet.Rows != null && dsValueSets.ValueSet.Rows.Count > 0)
                                     {
-                                        foreach (object row in dsValueSets.ValueSet.Rows)
+                                        foreach (ValueSets.ValueSetRow vsRow in dsValueSets.ValueSet.Rows)
                                         {
-                                            ValueSets.ValueSetRow vsRow = (ValueSets.ValueSetRow)row;
                                             result.Add(vsRow.ValueSetId);
                                         }
                                     }
@@ -2230,20 +2214,18 @@ namespace MinoTia.EVS.CTSService
                         //if there are some association in witch this concept is in col target
                         if (c.TargetOf != null && c.TargetOf.Count > 0)
                         {
-                            foreach (ConceptRelationship r in c.TargetOf)
+                            foreach (ConceptRelationship relationship in c.TargetOf)
                             {
-                                ConceptRelationship temp = r;
-                                paramRow.RelationName = temp.Relationship_code;
-                                paramRow.ConceptCode = temp.SourceConcept_id.Concept_code;
+                                paramRow.RelationName = relationship.Relationship_code;
+                                paramRow.ConceptCode = relationship.SourceConcept_id.Concept_code;
                                 dsParameters.Parameters.AddParametersRow(paramRow);
                                 try
                                 {
                                     ValueSets dsValueSets = CodingSystemsDAL.GetData<ValueSets, ValueSetsParam>(dsParameters);
                                     if (dsValueSets.ValueSet.Rows != null && dsValueSets.ValueSet.Rows.Count > 0)
                                     {
-                                        foreach (object row in dsValueSets.ValueSet.Rows)
+                                        foreach (ValueSets.ValueSetRow vsRow in dsValueSets.ValueSet.Rows)
                                         {
-                                            ValueSets.ValueSetRow vsRow = (ValueSets.ValueSetRow)row;
                                             result.Add(vsRow.ValueSetId);
                                         }
                                     }
@@ -2264,9 +2246,8 @@ namespace MinoTia.EVS.CTSService
                             ValueSets dsValueSets = CodingSystemsDAL.GetData<ValueSets, ValueSetsParam>(dsParameters);
                             if (dsValueSets.ValueSet.Rows != null && dsValueSets.ValueSet.Rows.Count > 0)
                             {
-                                foreach (object row in dsValueSets.ValueSet.Rows)
+                                foreach (ValueSets.ValueSetRow vsRow in dsValueSets.ValueSet.Rows)
                                 {
-                                    ValueSets.ValueSetRow vsRow = (ValueSets.ValueSetRow)row;
                                     result.Add(vsRow.ValueSetId);
                                 }
                             }
