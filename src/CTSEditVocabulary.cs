@@ -2080,7 +2080,7 @@ namespace MinoTia.EVS.CTSService
                     {
                         // Only for state 16 is the database message passed on in the fault; other
                         // custom states carry only the type.
-                        if (sqlEx.State == 16)
+                        if (sqlEx.State == (int)ExceptionType.IM_CodeReferenceMismatch)
                             throw new FaultException<CustomException>(new CustomException((ExceptionType)sqlEx.State, sqlEx.Message));
                         throw new FaultException<CustomException>(new CustomException((ExceptionType)sqlEx.State));
                     }

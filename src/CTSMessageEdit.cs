@@ -136,7 +136,7 @@ namespace MinoTia.EVS.CTSService
                     // domain error code in their state. The state is cast directly to
                     // ExceptionType, so state 15 becomes (ExceptionType)15, and the first error
                     // message goes with it. Any other SqlException becomes an UnexpectedError.
-                    if (exception.State > 9 && exception.Class == 0x0c)
+                    if (exception.State > 9 && exception.Class == 12)
                     {
                         throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State, exception.Errors[0].Message));
                     }
@@ -236,7 +236,7 @@ namespace MinoTia.EVS.CTSService
                 {
                     // This uses the same severity 12, state of 10 or more mapping as the insert
                     // path.
-                    if (exception.State > 9 && exception.Class == 0x0c)
+                    if (exception.State > 9 && exception.Class == 12)
                     {
                         throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State, exception.Errors[0].Message));
                     }
@@ -309,7 +309,7 @@ namespace MinoTia.EVS.CTSService
                     }
                     catch (SqlException exception)
                     {
-                        if (exception.State > 9 && exception.Class == 0x0c)
+                        if (exception.State > 9 && exception.Class == 12)
                         {
                             throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State, exception.Errors[0].Message));
                         }
@@ -497,7 +497,7 @@ namespace MinoTia.EVS.CTSService
                     }
                     catch (SqlException exception)
                     {
-                        if (exception.State > 9 && exception.Class == 0x0c)
+                        if (exception.State > 9 && exception.Class == 12)
                         {
                             throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State, exception.Errors[0].Message));
                         }
@@ -570,7 +570,7 @@ namespace MinoTia.EVS.CTSService
                     {
                         // This uses the same severity 12, state of 10 or more mapping. Any other
                         // failure of the write becomes an UnexpectedError.
-                        if (exception.State > 9 && exception.Class == 0x0c)
+                        if (exception.State > 9 && exception.Class == 12)
                         {
                             throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State, exception.Errors[0].Message));
                         }
@@ -633,7 +633,7 @@ namespace MinoTia.EVS.CTSService
                     }
                     catch (SqlException exception)
                     {
-                        if (exception.State > 9 && exception.Class == 0x0c)
+                        if (exception.State > 9 && exception.Class == 12)
                         {
                             throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State, exception.Errors[0].Message));
                         }
@@ -720,7 +720,7 @@ namespace MinoTia.EVS.CTSService
                     }
                     catch (SqlException exception)
                     {
-                        if (exception.State > 9 && exception.Class == 0x0c)
+                        if (exception.State > 9 && exception.Class == 12)
                         {
                             throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State, exception.Errors[0].Message));
                         }
@@ -801,7 +801,7 @@ namespace MinoTia.EVS.CTSService
                     }
                     catch (SqlException exception)
                     {
-                        if (exception.State > 9 && exception.Class == 0x0c)
+                        if (exception.State > 9 && exception.Class == 12)
                         {
                             throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State, exception.Errors[0].Message));
                         }
@@ -872,7 +872,7 @@ namespace MinoTia.EVS.CTSService
                     }
                     catch (SqlException exception)
                     {
-                        if (exception.State > 9 && exception.Class == 0x0c)
+                        if (exception.State > 9 && exception.Class == 12)
                         {
                             throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State, exception.Errors[0].Message));
                         }
@@ -941,7 +941,7 @@ namespace MinoTia.EVS.CTSService
                     }
                     catch (SqlException exception)
                     {
-                        if (exception.State > 9 && exception.Class == 0x0c)
+                        if (exception.State > 9 && exception.Class == 12)
                         {
                             throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State, exception.Errors[0].Message));
                         }
@@ -1011,7 +1011,7 @@ namespace MinoTia.EVS.CTSService
                     }
                     catch (SqlException exception)
                     {
-                        if (exception.State > 9 && exception.Class == 0x0c)
+                        if (exception.State > 9 && exception.Class == 12)
                         {
                             throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State, exception.Errors[0].Message));
                         }
@@ -1084,7 +1084,7 @@ namespace MinoTia.EVS.CTSService
                     }
                     catch (SqlException exception)
                     {
-                        if (exception.State > 9 && exception.Class == 0x0c)
+                        if (exception.State > 9 && exception.Class == 12)
                         {
                             throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State, exception.Errors[0].Message));
                         }
@@ -1222,7 +1222,7 @@ namespace MinoTia.EVS.CTSService
                     }
                     catch (SqlException exception)
                     {
-                        if (exception.State > 9 && exception.Class == 0x0c)
+                        if (exception.State > 9 && exception.Class == 12)
                         {
                             throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State, exception.Errors[0].Message));
                         }
@@ -1270,7 +1270,7 @@ namespace MinoTia.EVS.CTSService
                     {
                         // The mapped fault carries only the state, with no database message
                         // attached.
-                        if (exception.State > 9 && exception.Class == 0x0c)
+                        if (exception.State > 9 && exception.Class == 12)
                         {
                             throw new FaultException<CustomException>(new CustomException((ExceptionType)exception.State));
                         }
