@@ -519,7 +519,7 @@ namespace MinoTia.EVS.CTSService
                     throw new FaultException<UnexpectedError>(new UnexpectedError());
                 }
 
-                #region verifiy
+                #region notify
                 foreach (CompleteCodedConceptDescription part in concept)
                 {
                     // One notification is sent per input entry, so a code system that appears
@@ -795,7 +795,7 @@ namespace MinoTia.EVS.CTSService
                     throw new FaultException<UnexpectedError>(new UnexpectedError());
                 }
 
-                #region verifiy
+                #region notify
                 foreach (CompleteCodedConceptDescription part in concept)
                 {
                     CTSEdit.NotificationManager.Notification.NotifyCodeSystem(part.Concept_id.CodeSystem_id, DateTime.Now, OperationType.update);
@@ -928,7 +928,7 @@ namespace MinoTia.EVS.CTSService
                     throw new FaultException<UnexpectedError>(new UnexpectedError());
                 }
 
-                #region verifiy
+                #region notify
                 foreach (ConceptId part in concept_id)
                 {
                     CTSEdit.NotificationManager.Notification.NotifyCodeSystem(part.CodeSystem_id, DateTime.Now, OperationType.update);                   
@@ -1015,7 +1015,7 @@ namespace MinoTia.EVS.CTSService
                     throw new FaultException<UnexpectedError>(new UnexpectedError());
                 }
 
-                #region verify
+                #region notify
                 foreach (ConceptId part in concept_id)
                 {
                     CTSEdit.NotificationManager.Notification.NotifyCodeSystem(part.CodeSystem_id, DateTime.Now, OperationType.update);                   
@@ -1113,7 +1113,7 @@ namespace MinoTia.EVS.CTSService
                     throw new FaultException<SqlException>(sqlEx);
                 }
 
-                #region verify
+                #region notify
                 foreach (ConceptId part in concept_id)
                 {
                     CTSEdit.NotificationManager.Notification.NotifyCodeSystem(part.CodeSystem_id, DateTime.Now, OperationType.update);                   
@@ -1173,7 +1173,7 @@ namespace MinoTia.EVS.CTSService
                     throw new FaultException<UnexpectedError>(new UnexpectedError());
                 }
 
-                #region verify               
+                #region notify
                 foreach (ConceptId part in concept_id)
                 {
                     CTSEdit.NotificationManager.Notification.NotifyCodeSystem(part.CodeSystem_id, DateTime.Now, OperationType.update);                   
@@ -1235,7 +1235,7 @@ namespace MinoTia.EVS.CTSService
                     throw new FaultException<UnexpectedError>(new UnexpectedError());
                 }
 
-                #region verity
+                #region notify
                 // Subscribers are notified after the concepts are deleted but before the nested
                 // value-set rows are removed. A failure in the second delete therefore comes after
                 // subscribers have already been told.
@@ -1342,7 +1342,7 @@ namespace MinoTia.EVS.CTSService
                 }
                 #endregion
 
-                #region verify
+                #region notify
                 foreach (ConceptId part in concept_id)
                 {                   
                     CTSEdit.NotificationManager.Notification.NotifyCodeSystem(part.CodeSystem_id, DateTime.Now, OperationType.update);                   
@@ -1419,7 +1419,7 @@ namespace MinoTia.EVS.CTSService
 
                 #endregion
 
-                #region verify
+                #region notify
                 foreach (ConceptId part in concept_id)
                 {
                     CTSEdit.NotificationManager.Notification.NotifyCodeSystem(part.CodeSystem_id, DateTime.Now, OperationType.update);                    
@@ -1496,7 +1496,7 @@ namespace MinoTia.EVS.CTSService
                 }
 
                 #endregion
-                #region verify
+                #region notify
                 foreach (ConceptId part in concept_id)
                 {                    
                     CTSEdit.NotificationManager.Notification.NotifyCodeSystem(part.CodeSystem_id, DateTime.Now, OperationType.update);                    
@@ -1633,7 +1633,7 @@ namespace MinoTia.EVS.CTSService
                 }
                 #endregion
 
-                #region verify
+                #region notify
                 foreach (ConceptId part in concept_id)
                 {
                     CTSEdit.NotificationManager.Notification.NotifyCodeSystem(part.CodeSystem_id, DateTime.Now, OperationType.update);
@@ -1776,7 +1776,7 @@ namespace MinoTia.EVS.CTSService
                     throw new FaultException<UnexpectedError>(new UnexpectedError());
                 }
 
-                #region verifiy                
+                #region notify
                 // i2 walks codeSystem in step with isNew, so a new code system is announced as
                 // create and an attribute-only entry as update. Notification failures are ignored,
                 // because the data is already stored.
@@ -1858,7 +1858,7 @@ namespace MinoTia.EVS.CTSService
                     throw new FaultException<UnexpectedError>(new UnexpectedError());
                 }
 
-                #region verifiy
+                #region notify
                 foreach (CodeSystemIdAndVersions part in codeSystem)
                 {
                     try
@@ -1935,7 +1935,7 @@ namespace MinoTia.EVS.CTSService
                     throw new FaultException<UnexpectedError>(new UnexpectedError());
                 }
 
-                #region verifiy
+                #region notify
                 foreach (string id in codeSystemID)
                 {
                     try
@@ -2004,7 +2004,7 @@ namespace MinoTia.EVS.CTSService
                     throw new FaultException<UnexpectedError>(new UnexpectedError());
                 }
 
-                #region verifyCodeSystem
+                #region notify
                 foreach (string id in codeSystemID)
                 {
                     try
@@ -2090,7 +2090,7 @@ namespace MinoTia.EVS.CTSService
                 {
                     throw new FaultException<UnexpectedError>(new UnexpectedError());
                 }
-                #region verifiy
+                #region notify
                 foreach (string id in codeSystemID)
                 {
                     try
