@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>Jobs 1-6: maps and map entries (CTSEditCodeMapping).</summary>
+    /// <summary>Maps and map entries (CTSEditCodeMapping).</summary>
     public class MappingTests : TestDatabase
     {
         private readonly CTSEditCodeMapping service = new CTSEditCodeMapping();

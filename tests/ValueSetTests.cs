@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>Jobs 26-41: value sets, their references and vocabulary domains (CTSMessageEdit).</summary>
+    /// <summary>Value sets, their references and vocabulary domains (CTSMessageEdit).</summary>
     public class ValueSetTests : TestDatabase
     {
         private readonly CTSMessageEdit service = new CTSMessageEdit();

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>Jobs 7-25: associations, concepts and code systems (CTSEditVocabulary).</summary>
+    /// <summary>Associations, concepts and code systems (CTSEditVocabulary).</summary>
     public class VocabularyTests : TestDatabase
     {
         private readonly CTSEditVocabulary service = new CTSEditVocabulary();
